@@ -33,7 +33,7 @@ namespace NASB_Nitro
             charManager.Init();
 
             // Here the patching occurs thanks to Harmony.
-			Harmony.CreateAndPatchAll(Assembly.GetExecutingAssembly());
+			new Harmony(PluginInfo.PLUGIN_GUID).PatchAll(Assembly.GetExecutingAssembly());
 		}
 
 		/// <summary>

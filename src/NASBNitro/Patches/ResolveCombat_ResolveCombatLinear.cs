@@ -337,7 +337,7 @@ namespace NASBNitro.Patches
                         // grabbing attacks.
                         if (((aTKINTERACT2 == ResolveCombat.ATKINTERACT.NotHit) || ptr14.isProjectile) && !ptr13.atk.hasGrabbingHitbox)
                         {
-                            executeAangCode(fate, combatMessage, context, ref ptr13, ref ptr14, ptr15, ref __instance);
+                            executeAangCode(ref fate, ref combatMessage, context, ref ptr13, ref ptr14, ptr15, ref __instance);
                         }
 
 
@@ -736,7 +736,7 @@ namespace NASBNitro.Patches
         /// zero direction, using the first hitbox and first hurtbox. ptr4 is the attacker and ptr5
         /// the other agent.
         /// </summary>
-        public static void executeAangCode(CombatFate.Fate fate, GameAgentCombat.CombatMessage combatmessage, GameInstance context, ref ResolveCombat.CombatData ptr4, ref ResolveCombat.CombatData ptr5, Vector3 hitpos, ref ResolveCombat combatInstance)
+        public static void executeAangCode(ref CombatFate.Fate fate, ref GameAgentCombat.CombatMessage combatmessage, GameInstance context, ref ResolveCombat.CombatData ptr4, ref ResolveCombat.CombatData ptr5, Vector3 hitpos, ref ResolveCombat combatInstance)
         {
 
             ref CombatFate.EndResult endResult = ref fate.result;
