@@ -67,15 +67,9 @@ namespace Nick
 
     public static class EliasEase
     {
-        public enum Ease { Linear, InQuad, OutQuad }
+        public enum Ease { Linear }
 
-        public static float Evaluate(float from, float to, float t, Ease ease)
-        {
-            t = Mathf.Clamp01(t);
-            if (ease == Ease.InQuad) t = t * t;
-            else if (ease == Ease.OutQuad) t = 1f - (1f - t) * (1f - t);
-            return from + (to - from) * t;
-        }
+        public static float Evaluate(float from, float to, float t, Ease ease) => from + (to - from) * Mathf.Clamp01(t);
     }
 
     /// <summary>A constant; the kinds below read the fighter instead.</summary>
