@@ -56,10 +56,9 @@ namespace Nick
         public BBox Union(BBox o) => new BBox { min = new Vector2(Math.Min(min.x, o.min.x), Math.Min(min.y, o.min.y)), max = new Vector2(Math.Max(max.x, o.max.x), Math.Max(max.y, o.max.y)) };
         public static BBox Around(List<CollisionBubble> bubbles)
         {
-            // No bubbles: an empty box that intersects nothing.
-            if (bubbles == null || bubbles.Count == 0) return new BBox { min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue) };
-            BBox box = Of(bubbles[0]);
-            foreach (var b in bubbles) box = box.Union(Of(b));
+            // Starts empty: a box that intersects nothing and leaves any box it is united with as it is.
+            var box = new BBox { min = new Vector2(float.MaxValue, float.MaxValue), max = new Vector2(float.MinValue, float.MinValue) };
+            if (bubbles != null) foreach (var b in bubbles) box = box.Union(Of(b));
             return box;
         }
         private static BBox Of(CollisionBubble b) => new BBox { min = b.center - new Vector2(b.radius, b.radius), max = b.center + new Vector2(b.radius, b.radius) };

@@ -86,7 +86,7 @@ namespace Nick
             d.hurtboxCount = hurtset != null ? hurtset.hurtboxes.Count : 0;
             d.hrtBBox = BBox.Around(hurtset?.hurtboxes.ConvertAll(h => h.cb));
             d.hasCombatBBox = d.hitboxCount + d.hurtboxCount > 0;
-            d.combatBBox = d.hitboxCount == 0 ? d.hrtBBox : (d.hurtboxCount == 0 ? d.atkBBox : d.atkBBox.Union(d.hrtBBox));
+            d.combatBBox = d.atkBBox.Union(d.hrtBBox);
             return d;
         }
 
