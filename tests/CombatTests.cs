@@ -49,8 +49,9 @@ namespace NASB_Nitro.Tests
             Assert.Equal(1, hurt.hurts);
             Assert.Equal(ResolveCombat.ATKHIT.Hit, hurt.hurtlist[0].result);
             Assert.Equal(4f, hurt.lag);
-            Assert.True(hurt.result.HasFlag(End.CheckHurtPointers));
+            Assert.True(hurt.result.HasFlag(End.CheckHurtPointers | End.Hurt));
             Assert.False(hurt.result.HasFlag(End.Hit));
+            Assert.False(hurt.result.HasFlag(End.Blocked));
             Assert.Equal((0, 1, 10f), Assert.Single(context.stats.damage));
             Assert.Equal(1, Assert.Single(context.stats.critical));
 
@@ -58,6 +59,12 @@ namespace NASB_Nitro.Tests
             Resolve(a, b);
             Assert.Equal(End.None, a.receivedMessage.result);
             Assert.Equal(End.None, b.receivedMessage.result);
+
+            // A single point of damage is still a hit.
+            GameAgent c = Fighter(0f, 2), d = Fighter(1.6f, 3);
+            Hitbox(c, 1f, 0.5f, 1f);
+            Resolve(c, d);
+            Assert.Equal(1, c.receivedMessage.hits);
         }
 
         [Theory]
@@ -132,6 +139,19 @@ namespace NASB_Nitro.Tests
             var fx = Assert.Single(context.fx.spawned);
             Assert.Equal(("perfectBlock", new Vector3(0.5f, 0f, 0f), 2.7f), fx);
             Assert.Equal(End.None, b.receivedMessage.result);
+
+            // Once per target, and not once the attack ignores the other, even if that one hurts it.
+            a.receivedMessage = default;
+            Resolve(a, b);
+            Assert.Equal(End.None, a.receivedMessage.result);
+            GameAgent c = Fighter(0.5f, 2), d = Fighter(2f, 3, faceLeft: true);
+            Hitbox(c, 1f, 0.5f, 0f);
+            Hitbox(d, 1f, 0.5f, 10f);
+            c.attack.ReadyIgnore(3);
+            c.attack.EffectIgnore();
+            Resolve(c, d);
+            Assert.Equal(1, c.receivedMessage.hurts);
+            Assert.Equal(0, c.receivedMessage.hits);
         }
 
         [Fact]

@@ -101,6 +101,18 @@ namespace NASB_Nitro.Tests
             Assert.False(idle.standardinput.inputTriggersActive[0].justadded);
             Assert.True(idle.standardinput.inputTriggersActive[0].sniffed);
             Assert.False(idle.standardinput.standardInputJustAdded);
+
+            // A fighter without movement is checked as airborne, with no frames in the air.
+            GameAgent still = Setup.Spawn("other");
+            still.movement = null;
+            still.controls = new GameAgentControls { LastBuffer = Frames("", "") };
+            still.standardinput = new GameAgentStandardInput { standardInputActive = true, standardInputJustAdded = true };
+            still.Initiate();
+            still.standardinput.CheckInputTriggersJustAdded();
+            Assert.False(still.standardinput.standardInputJustAdded);
+            still.standardinput.standardInputJustAdded = true;
+            still.standardinput.UpdateStandardInput();
+            Assert.False(still.standardinput.standardInputJustAdded);
         }
 
         [Fact]
@@ -213,10 +225,14 @@ namespace NASB_Nitro.Tests
             agent.controls.LastBuffer[0] = new GameInputFrame("c-mid");
             Assert.Equal(21, Choose(t, agent, false));
             agent.controls.LastBuffer[0] = new GameInputFrame("c-mid");
+            // An unassigned ground stick means strongs, whatever the air stick does.
+            sync.stickActionGround = GameController.StickAction.None;
+            Assert.Equal(11, Choose(t, agent, true));
+            agent.controls.LastBuffer[0] = new GameInputFrame("c-mid");
             sync.stickActionGround = GameController.StickAction.Special;
             sync.stickActionAir = GameController.StickAction.None;
-            // On the ground an air action of None opens the strong path; in the air it means attacks.
-            Assert.Equal(11, Choose(t, agent, true));
+            // A ground stick set to specials opens no strong path; an unassigned air stick means attacks.
+            Assert.Equal(-1, Choose(t, agent, true));
             agent.controls.LastBuffer[0] = new GameInputFrame("c-mid");
             Assert.Equal(20, Choose(t, agent, false));
             agent.controls.LastBuffer[0] = new GameInputFrame("c-mid", "c-neutral");

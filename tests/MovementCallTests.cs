@@ -108,7 +108,7 @@ namespace NASB_Nitro.Tests
         public void ClampMomentumJumpWritesItsStateUntilTheTimerEnds()
         {
             GameAgent agent = Setup.Fighter("gunz");
-            agent.movement.moveVel = new Vector2(-1f, 0f);
+            agent.movement.moveVel = new Vector2(1f, 0f);
             var jump = new ClampMomentumJump { timerEnd = 0.3f, speedStart = new Vector2(2f, 0f), sign = 1, damage = 5f };
             jump.PrepareJump(agent);
             jump.UpdateJump(0.1f);
@@ -117,12 +117,15 @@ namespace NASB_Nitro.Tests
             Assert.Equal(0.3f, s[10]);
             Assert.Equal(2f, s[11]);
             Assert.Equal(-0.1f, s[12], 5);
-            Assert.Equal(0.05f * 0.9f, s[13], 5);
+            Assert.Equal(0.05f * 1.1f, s[13], 5);
             Assert.Equal(1f, s[14]);
             Assert.Equal(5f, s[15]);
 
+            // No resistance while the velocity stays within the clamp.
+            agent.movement.moveVel = new Vector2(-1f, 0f);
             jump.UpdateJump(0.1f);
             Assert.Equal(0.3f, s[9], 5);
+            Assert.Equal(0f, s[13]);
             jump.UpdateJump(0.1f);
             Assert.Equal(0.3f, jump.timer, 5);
             Assert.Equal(0.3f, s[9], 5);
@@ -133,12 +136,12 @@ namespace NASB_Nitro.Tests
         {
             GameAgent agent = Setup.Fighter("other");
             agent.data = null;
-            agent.movement.moveVel = new Vector2(-1f, 0f);
+            agent.movement.moveVel = new Vector2(1f, 0f);
             var jump = new ClampMomentumJump { timerEnd = 1f, speedStart = new Vector2(2f, 0f), sign = 1 };
             jump.PrepareJump(agent);
             jump.UpdateJump(0.1f);
             Assert.Equal(0.15f, jump.timer, 5);
-            Assert.Equal(0.045f, jump.speedResist.x, 5);
+            Assert.Equal(0.055f, jump.speedResist.x, 5);
         }
     }
 }

@@ -134,7 +134,7 @@ namespace Nick
         public enum EndResult
         {
             None = 0, Hit = 1, Blocked = 2, CheckHurtPointers = 4, LauncherHitAndNotBlocked = 8, Clang = 16, Rebound = 32,
-            Redirect = 64, Spinout = 128, Stun = 256, SingleStunTurn = 512, ProjectileDestroyed = 1024, StartGrab = 2048, FinishGrab = 4096,
+            Redirect = 64, Spinout = 128, Stun = 256, SingleStunTurn = 512, ProjectileDestroyed = 1024, StartGrab = 2048, FinishGrab = 4096, Hurt = 8192,
         }
 
         public struct Fate

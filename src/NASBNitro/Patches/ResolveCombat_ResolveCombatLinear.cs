@@ -241,10 +241,10 @@ namespace NASBNitro.Patches
                         // Two projectiles never hurt each other.
                         if (!ptr13.isProjectile || !ptr14.isProjectile)
                         {
-                            // The standard hit path runs only when the first hitbox deals more
-                            // than 1 damage. Attacks with no damage and no knockback take the
-                            // special path below instead.
-                            if(ptr13.atk.GetHitBox(0).prop.dmg > 1)
+                            // The standard hit path runs only when the first hitbox deals
+                            // damage. Attacks with no damage and no knockback take the special
+                            // path below instead.
+                            if(ptr13.atk.GetHitBox(0).prop.dmg > 0)
                             {
                                 HitBox ptr24 = null;
                                 HurtBox ptr25 = null;
@@ -329,15 +329,17 @@ namespace NASBNitro.Patches
                         }
                     }
                     // Special case: n's first hitbox has zero damage and zero knockback, touches
-                    // the other agent's hitbox, and the other attack did nothing to n's attack.
-                    // This counts as a hit with a parry-style effect instead of a clash.
-                    if (aTKINTERACT == ResolveCombat.ATKINTERACT.NotHit && ptr13.atkBBox.Intersects(ptr14.atkBBox) && ptr13.atk.GetHitBox(0).prop.dmg == 0 && ptr13.atk.GetHitBox(0).prop.knockback == 0)
+                    // an enemy hitbox that neither attack ignores, and the other attack did nothing
+                    // to n's attack. This counts as a hit with a parry-style effect instead of a
+                    // clash, once per target like a normal hit.
+                    if (aTKINTERACT == ResolveCombat.ATKINTERACT.NotHit && num18 && ptr13.atk.GetHitBox(0).prop.dmg == 0 && ptr13.atk.GetHitBox(0).prop.knockback == 0)
                     {
                         // Skipped when n's own attack was stopped by a non-projectile, and for
                         // grabbing attacks.
                         if (((aTKINTERACT2 == ResolveCombat.ATKINTERACT.NotHit) || ptr14.isProjectile) && !ptr13.atk.hasGrabbingHitbox)
                         {
                             executeAangCode(ref fate, ref combatMessage, context, ref ptr13, ref ptr14, ptr15, ref __instance);
+                            ptr13.atk.ReadyIgnore(ptr14.contextOrder);
                         }
 
 
@@ -414,7 +416,7 @@ namespace NASBNitro.Patches
                                     // this frame.
                                     flag3 = true;
                                     ref CombatFate.EndResult reference4 = ref fate.result;
-                                    reference4 |= CombatFate.EndResult.Blocked;
+                                    reference4 |= CombatFate.EndResult.Hurt;
                                     combatMessage.lag = Mathf.Max(combatMessage.lag, ptr4.prop.hitlag);
                                 }
                                 __instance.AddHurt(fate.hurtlist, aTKHIT4, ptr22, ptr23, ptr4, ptr5, ptr14.position, ptr13.position, ptr14.direction, ref ptr14, ref ptr13);
@@ -639,6 +641,7 @@ namespace NASBNitro.Patches
                     {
                         if (num7 == -1)
                         {
+                            num8 = (ptr14.center - ptr13.center).magnitude;
                             num7 = ptr14.combatIndex;
                         }
                         else

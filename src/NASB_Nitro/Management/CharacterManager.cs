@@ -101,6 +101,7 @@ namespace NASB_Nitro.Management
                 // Add an element to the list
                 list.Add(SDI_CC);
                 agent.customcalls.customCallObjects = list.ToArray();
+                success = true;
             }
 
             if (Consts.CHARS_WITH_GUNZ_DASH.Contains(idString))
@@ -108,6 +109,7 @@ namespace NASB_Nitro.Management
                 List<GameObject> list = new List<GameObject>(agent.customcalls.customCallObjects);
                 list.Add(GUNZDASH_CC);
                 agent.customcalls.customCallObjects = list.ToArray();
+                success = true;
             }
 
             return success;

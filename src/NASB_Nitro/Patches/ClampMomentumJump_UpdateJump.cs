@@ -23,7 +23,7 @@ namespace NASB_Nitro.Patches
             {
                 // Resistance is 5% of how far the current velocity exceeds the clamp in the facing
                 // direction, and never negative.
-                __instance.speedResist.x = 0.05f * __instance.sign * Mathf.Max(0f, __instance.speedClamp.x * __instance.sign - gameAgentMovement.moveVel.x * __instance.sign);
+                __instance.speedResist.x = 0.05f * __instance.sign * Mathf.Max(0f, gameAgentMovement.moveVel.x * __instance.sign - __instance.speedClamp.x * __instance.sign);
             }
             GameAgentData gameAgentData;
             // Without agent data the scratch slots are not written.

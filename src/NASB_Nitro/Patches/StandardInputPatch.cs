@@ -23,7 +23,7 @@ namespace NASB_Nitro.Patches
             // The standard trigger is checked once when just added, then the flag is cleared.
             if (__instance.standardInputActive && __instance.standardInputJustAdded && !__instance.stateMachine.StateCanceled && __instance.liveconfig.checkTriggers)
             {
-                __instance.standardInputTrigger.Check(__instance.agent, __instance.controls, __instance.stateMachine, __instance.hasMovement && __instance.movement.MovementState.grounded, __instance.hasJumps ? __instance.jumps.JumpsLeft : 0, __instance.hasJumps ? __instance.jumps.AirDashesLeft : 0, __instance.movement.FramesInAir);
+                __instance.standardInputTrigger.Check(__instance.agent, __instance.controls, __instance.stateMachine, __instance.hasMovement && __instance.movement.MovementState.grounded, __instance.hasJumps ? __instance.jumps.JumpsLeft : 0, __instance.hasJumps ? __instance.jumps.AirDashesLeft : 0, __instance.hasMovement ? __instance.movement.FramesInAir : 0);
                 __instance.standardInputJustAdded = false;
             }
             // Iterates backwards, newest triggers first, and stops as soon as the state is
@@ -86,7 +86,7 @@ namespace NASB_Nitro.Patches
                 }
                 if (__instance.liveconfig.checkTriggers)
                 {
-                    __instance.standardInputTrigger.Check(__instance.agent, __instance.controls, __instance.stateMachine, __instance.hasMovement && __instance.movement.MovementState.grounded, __instance.hasJumps ? __instance.jumps.JumpsLeft : 0, __instance.hasJumps ? __instance.jumps.AirDashesLeft : 0, __instance.movement.FramesInAir);
+                    __instance.standardInputTrigger.Check(__instance.agent, __instance.controls, __instance.stateMachine, __instance.hasMovement && __instance.movement.MovementState.grounded, __instance.hasJumps ? __instance.jumps.JumpsLeft : 0, __instance.hasJumps ? __instance.jumps.AirDashesLeft : 0, __instance.hasMovement ? __instance.movement.FramesInAir : 0);
                     __instance.standardInputJustAdded = false;
                 }
             }

@@ -155,11 +155,11 @@ namespace NASB_Nitro.Patches
                                     break;
                                 }
                             }
-                            // The second-stick strong path also opens when the air stick action is
-                            // None, not only when the ground action is Strong.
+                            // The second-stick strong path also opens when the ground stick action
+                            // is None, not only when it is Strong.
                             if (!__instance.iv_ctrl2_neutral.Validate(ga, gameInputFrame))
                             {
-                                if (controls.controller.sync.stickActionGround == GameController.StickAction.Strong || controls.controller.sync.stickActionAir == GameController.StickAction.None)
+                                if (controls.controller.sync.stickActionGround == GameController.StickAction.Strong || controls.controller.sync.stickActionGround == GameController.StickAction.None)
                                 {
                                     if (__instance.cfg.Check(GameAgentStandardInput.StandardInputTrigger.Config.CheckMoves.StrongNeutral) && __instance.iv_ctrl2_mid.Validate(ga, gameInputFrame))
                                     {
