@@ -30,8 +30,8 @@ namespace NASB_Nitro.Patches
             // The slice covers checkFrames frames of the latest buffer.
             BufferHelp.SlicedBuffer slicedBuffer = BufferHelp.BufferSlice(gameAgentControls.LastBuffer, __instance.checkFrames);
             // The series is matched from its last entry toward the first, one frame at a time.
-            int num = __instance.inputseries.Length - 1;
-            int num2 = 0;
+            int entry = __instance.inputseries.Length - 1;
+            int matchedFrames = 0;
             for (int i = 0; i < slicedBuffer.Length; i++)
             {
                 GameInputFrame gameInputFrame = slicedBuffer[i];
@@ -50,18 +50,18 @@ namespace NASB_Nitro.Patches
                         j++;
                     }
                 }
-                CTInputSeries.LookForInput lookForInput = __instance.inputseries[num];
+                CTInputSeries.LookForInput lookForInput = __instance.inputseries[entry];
                 if (lookForInput.iv.Validate(ga, gameInputFrame))
                 {
                     // Consecutive-or-not, an entry must validate on matchMinFrames frames before
                     // the next entry is sought; the counter is not reset on a miss.
-                    num2++;
-                    if (num2 >= lookForInput.matchMinFrames)
+                    matchedFrames++;
+                    if (matchedFrames >= lookForInput.matchMinFrames)
                     {
-                        num2 = 0;
-                        num--;
+                        matchedFrames = 0;
+                        entry--;
                         // Success once every entry, index 0 included, has been matched.
-                        if (num < 0)
+                        if (entry < 0)
                         {
                             __result = true;
                             return false;
@@ -92,7 +92,7 @@ namespace NASB_Nitro.Patches
                 __result = false;
                 return false;
             }
-            bool flag = false;
+            bool found = false;
             // A frames value below 1 falls back to the mod's INPUT_ASSIST window rather than the
             // game's.
             BufferHelp.SlicedBuffer slicedBuffer = BufferHelp.BufferSlice(gameAgentControls.LastBuffer, ((__instance.frames < 1) ? Consts.INPUT_ASSIST : __instance.frames));
@@ -102,11 +102,11 @@ namespace NASB_Nitro.Patches
             {
                 if (__instance.iv.Validate(ga, slicedBuffer[i]))
                 {
-                    flag = true;
+                    found = true;
                     break;
                 }
             }
-            __result = flag;
+            __result = found;
             return false;
         }
     }

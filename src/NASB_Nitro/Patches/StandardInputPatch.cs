@@ -30,7 +30,7 @@ namespace NASB_Nitro.Patches
             // cancelled.
             for (int i = __instance.inputTriggersActive.Count - 1; i > -1; i--)
             {
-                if ((__instance.hasStateMachine && __instance.stateMachine.StateCanceled))
+                if (__instance.hasStateMachine && __instance.stateMachine.StateCanceled)
                 {
                     break;
                 }

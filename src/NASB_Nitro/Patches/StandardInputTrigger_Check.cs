@@ -19,13 +19,13 @@ namespace NASB_Nitro.Patches
             // Only the first check after a trigger is set up (sniffed still false) looks back
             // Consts.INPUT_ASSIST frames. Every later call looks at just the newest frame, so the
             // widened window applies once.
-            int num = !__instance.sniffed ? NASB_Nitro.Utils.Consts.INPUT_ASSIST : 1;
+            int lookBack = !__instance.sniffed ? NASB_Nitro.Utils.Consts.INPUT_ASSIST : 1;
             __instance.sniffed = true;
             // The loop walks this slice frame by frame and stops at the first frame that matches a
             // move. Within a frame, the order of the checks below sets priority: jump, then grab,
             // special, strong, attack, block on the ground; jump, air jump, air dash, air grab,
             // special, air strong, air attack in the air.
-            BufferHelp.SlicedBuffer slicedBuffer = BufferHelp.BufferSlice(controls.LastBuffer, num);
+            BufferHelp.SlicedBuffer slicedBuffer = BufferHelp.BufferSlice(controls.LastBuffer, lookBack);
             bool isBusy = false;
             // p stays -1 when nothing matches, and that is what keeps the state machine untouched
             // and the buffer unmarked below.
