@@ -44,9 +44,9 @@ namespace NASB_Nitro.Management
             bool success = false;
             // Character tuning and the moveset are applied independently. Either one alone makes
             // this return true.
-            if (charData.TryGetValue(agent.GameUniqueIdentifier, out CharacterData value))
+            if (charData.TryGetValue(agent.GameUniqueIdentifier, out CharacterData characterData))
             {
-                charData[agent.GameUniqueIdentifier].fillAgent(agent);
+                characterData.fillAgent(agent);
                 success = true;
             }
 
@@ -183,7 +183,7 @@ namespace NASB_Nitro.Management
             {
                 var config1 = movementMod.config;
                 foreach (var key in movementData.Keys)
-                    config1.GetType().GetField(key).SetValue((object)config1, (object)movementData[key]);
+                    config1.GetType().GetField(key).SetValue(config1, movementData[key]);
             }
             else
             {
@@ -193,7 +193,7 @@ namespace NASB_Nitro.Management
             }
 
             //exceptions
-            if (Consts.exceptions.ContainsKey(agent.gameUniqueIdentifier) == true)
+            if (Consts.exceptions.ContainsKey(agent.gameUniqueIdentifier))
             {
                 var atkPropExceptions = Consts.exceptions[agent.gameUniqueIdentifier];
                 foreach (var atkPropKey in atkPropExceptions.Keys)
@@ -201,22 +201,22 @@ namespace NASB_Nitro.Management
                     if (agent.attack.propIdDict.TryGetValue(atkPropKey, out var index1))
                     {
                         foreach (var atkPropException in atkPropExceptions[atkPropKey].Keys)
-                            ((object)agent.attack.propList[index1]).GetType().GetField(atkPropException).SetValue((object)agent.attack.propList[index1], (object)atkPropExceptions[atkPropKey][atkPropException]);
+                            agent.attack.propList[index1].GetType().GetField(atkPropException).SetValue(agent.attack.propList[index1], atkPropExceptions[atkPropKey][atkPropException]);
                     }
 
                 }
             }
 
-            foreach (var atkPropExceptions in atkProps.Keys)
+            foreach (var atkPropId in atkProps.Keys)
             {
-                if (agent.attack.propIdDict.TryGetValue(atkPropExceptions, out var index1))
+                if (agent.attack.propIdDict.TryGetValue(atkPropId, out var index1))
                 {
                     // The prop is edited on a copy and the copy is then stored in the list slot,
                     // so the existing propList entry object itself is not written to.
                     AtkProp atkPropCopy = AtkProp.CreateCopy(agent.attack.propList[index1]);
 
-                    foreach (var key in atkProps[atkPropExceptions].Keys)
-                        ((object)atkPropCopy).GetType().GetField(key).SetValue((object)atkPropCopy, (object)atkProps[atkPropExceptions][key]);
+                    foreach (var key in atkProps[atkPropId].Keys)
+                        atkPropCopy.GetType().GetField(key).SetValue(atkPropCopy, atkProps[atkPropId][key]);
 
                     agent.attack.propList[index1] = atkPropCopy;
                     continue;
@@ -225,12 +225,12 @@ namespace NASB_Nitro.Management
                 {
                     AtkProp atkPropCopy = new AtkProp();
                     atkPropCopy.Empty();
-                    foreach (var key in atkProps[atkPropExceptions].Keys)
-                        ((object)atkPropCopy).GetType().GetField(key).SetValue((object)atkPropCopy, (object)atkProps[atkPropExceptions][key]);
+                    foreach (var key in atkProps[atkPropId].Keys)
+                        atkPropCopy.GetType().GetField(key).SetValue(atkPropCopy, atkProps[atkPropId][key]);
 
                     // New props are appended at index propCount. This assumes propCount equals
                     // propList.Count, or propIdDict would point at the wrong entry.
-                    agent.attack.propIdDict.Add(atkPropExceptions, agent.attack.propCount);
+                    agent.attack.propIdDict.Add(atkPropId, agent.attack.propCount);
                     agent.attack.propList.Add(atkPropCopy);
                     agent.attack.propCount++;
                 }

@@ -32,11 +32,11 @@ namespace NASB_Nitro.Management{
 			// Direction is re-read only inside the redirect window. A zero input vector keeps the
 			// previous direction rather than stopping the dash.
 			if(this.timer < this.timerRedirect) {
-				float i = this.xDir.GetValue(this.agent);
-				float j = this.yDir.GetValue(this.agent);
-				if(i != 0f || j != 0f) {
-					this.dir.x = i;
-					this.dir.y = j;
+				float x = this.xDir.GetValue(this.agent);
+				float y = this.yDir.GetValue(this.agent);
+				if(x != 0f || y != 0f) {
+					this.dir.x = x;
+					this.dir.y = y;
 					this.FineAdjustDir();
 				}
 			}

@@ -17,7 +17,7 @@ namespace NASB_Nitro.Patches
             // The timer runs at 1.5 times real time, so the clamp phase ends sooner; a timerEnd of
             // 0.3 is reached after 0.2 seconds.
             __instance.timer += 1.5f * dt;
-            __instance.speedClamp = new Vector2(Mathf.MoveTowards(__instance.speedClamp.x, -__instance.speedStart.x, 1 * dt), Mathf.MoveTowards(__instance.speedClamp.y, -__instance.speedStart.y, 1 * dt));
+            __instance.speedClamp = new Vector2(Mathf.MoveTowards(__instance.speedClamp.x, -__instance.speedStart.x, dt), Mathf.MoveTowards(__instance.speedClamp.y, -__instance.speedStart.y, dt));
                 GameAgentMovement gameAgentMovement;
             if (__instance.agent.TryGetMovement(out gameAgentMovement))
             {
@@ -35,8 +35,8 @@ namespace NASB_Nitro.Patches
             gameAgentData.SetScratch(11, __instance.speedStart.x);
             gameAgentData.SetScratch(12, __instance.speedClamp.x);
             gameAgentData.SetScratch(13, __instance.speedResist.x);
-            gameAgentData.SetScratch(14, (float)__instance.sign);
-            gameAgentData.SetScratch(15, (float)__instance.damage);
+            gameAgentData.SetScratch(14, __instance.sign);
+            gameAgentData.SetScratch(15, __instance.damage);
             return false;
         }
     }
